@@ -1,0 +1,11 @@
+namespace HutongGames.PlayMaker.Actions
+{
+	public class showUp
+	{
+		public enum theOptions
+		{
+			NoneAppUser,
+			AppUser
+		}
+	}
+}
