@@ -51,6 +51,29 @@ public class Jobs
 	}
 
 	[Theory]
+	[InlineData(false, false)]
+	[InlineData(true, false)]
+	[InlineData(false, true)]
+	public void PublicProfileLeavesMissingPicturesEmpty(bool enteredBefore, bool flagMissing)
+	{
+		facebookGetPublicProfile action = new facebookGetPublicProfile();
+		if (enteredBefore)
+		{
+			Program.Play(action);
+		}
+		if (flagMissing)
+		{
+			File.Delete(Path.Combine(root, "flags.fmcdn.net/data/flags/small/gb.png"));
+		}
+		File.WriteAllText(Path.Combine(root, "account.json"), Account.Replace("\"cover\": {\"source\": \"https://img/cover.png\"}, ", ""));
+		FB.Init();
+		Assert.Equal("successEvent", Program.Play(action).Name);
+		Assert.Null(action.coverPhoto.Value);
+		Assert.Equal(flagMissing, action.flag.Value == null);
+		Assert.Equal("https://img/1.png", action.profilePhoto.Value.name);
+	}
+
+	[Theory]
 	[InlineData(typeof(facebookGetPublicProfile))]
 	[InlineData(typeof(facebookChallengeFriend))]
 	public void CancelledEndsInUserCancelEvent(Type type)
@@ -60,10 +83,15 @@ public class Jobs
 	}
 
 	[Theory]
-	[InlineData(false)]
-	[InlineData(true)]
-	public void FriendsListHasTheFriendsWhoPlay(bool loggedInWithPublicProfileOnly)
+	[InlineData(false, false)]
+	[InlineData(true, false)]
+	[InlineData(false, true)]
+	public void FriendsListHasTheFriendsWhoPlay(bool loggedInWithPublicProfileOnly, bool pictureMissing)
 	{
+		if (pictureMissing)
+		{
+			File.Delete(Path.Combine(root, "img/3.png"));
+		}
 		if (loggedInWithPublicProfileOnly)
 		{
 			Program.Play(new facebookGetPublicProfile());
@@ -75,7 +103,7 @@ public class Jobs
 		Assert.Equal(new object[] { "2", "3" }, Items(action.friendId));
 		Assert.Equal(new object[] { "Bo", "Cy" }, Items(action.friendFullName));
 		Assert.Equal(new object[] { "https://img/2.png", "https://img/3.png" }, Items(action.friendPhotoLink));
-		Assert.Equal(new object[] { "https://img/2.png", "https://img/3.png" }, Items(action.friendProfileImg));
+		Assert.Equal(new object[] { "https://img/2.png", pictureMissing ? null : "https://img/3.png" }, Items(action.friendProfileImg));
 	}
 
 	[Theory]

@@ -217,17 +217,17 @@ namespace HutongGames.PlayMaker.Actions
 				if (pictureTexture != null) 
 				{
 					friendProfileImg.Set(downPhotoNum, pictureTexture);
-					downPhotoNum ++;
-					if(friendFullName.Length > downPhotoNum)
-					{
-						downloadFriendPhoto();
-						Debug.Log("Finish Download " + downPhotoNum);
-					}
-					else
-					{
-						Debug.Log("ALL DONE Download");
-						Fsm.Event(successEvent);
-					}
+				}
+				downPhotoNum ++;
+				if(friendFullName.Length > downPhotoNum)
+				{
+					downloadFriendPhoto();
+					Debug.Log("Finish Download " + downPhotoNum);
+				}
+				else
+				{
+					Debug.Log("ALL DONE Download");
+					Fsm.Event(successEvent);
 				}
 
 			});

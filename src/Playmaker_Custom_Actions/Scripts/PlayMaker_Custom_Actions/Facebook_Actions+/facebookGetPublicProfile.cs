@@ -81,6 +81,8 @@ namespace HutongGames.PlayMaker.Actions
 		private static readonly List<string> readPermissions = new List<string>() { "public_profile" };
 		bool allTextureLoaded;
 		bool allInfoParsed;
+		bool hasCover;
+		int texturesDone;
 
 		public override void Reset()
 		{
@@ -93,6 +95,12 @@ namespace HutongGames.PlayMaker.Actions
 
 		public override void OnEnter()
 		{
+			allTextureLoaded = false;
+			allInfoParsed = false;
+			profilePhoto.Value = null;
+			coverPhoto.Value = null;
+			flag.Value = null;
+			texturesDone = 0;
 			base.StartCoroutine(checkForFacebookInit());
 		}
 
@@ -238,7 +246,8 @@ namespace HutongGames.PlayMaker.Actions
 
 			//cover and profile photo 
 			string prof = GraphHelper.DeserializePictureURL (result.ResultDictionary);
-			string cover = resultFB.GetObject ("cover").GetString("source");
+			hasCover = resultFB.GetValue ("cover") != null;
+			string cover = hasCover ? resultFB.GetObject ("cover").GetString("source") : string.Empty;
 			//Remove "\" that come from facebook convention
 			cover = cover.Replace("\\", string.Empty);
 
@@ -250,6 +259,7 @@ namespace HutongGames.PlayMaker.Actions
 
 					profilePhoto.Value = pictureTexture;
 				}
+				texturesDone ++;
 			});
 
 
@@ -261,16 +271,21 @@ namespace HutongGames.PlayMaker.Actions
 					
 					flag.Value = flagTex;
 				}
+				texturesDone ++;
 			});
 
-			GraphHelper.LoadImgFromURL(cover, (coverPhotoTex) =>
-			                           {
-				if (coverPhoto != null) 
-				{
-					
-					coverPhoto.Value = coverPhotoTex;
-				}
-			});
+			if(hasCover)
+			{
+				GraphHelper.LoadImgFromURL(cover, (coverPhotoTex) =>
+				                           {
+					if (coverPhoto != null) 
+					{
+						
+						coverPhoto.Value = coverPhotoTex;
+					}
+					texturesDone ++;
+				});
+			}
 			
 
 			Debug.Log("Done Parse Infomation");
@@ -280,7 +295,7 @@ namespace HutongGames.PlayMaker.Actions
 
 		public override void OnUpdate()
 		{
-			if(flag.Value != null && coverPhoto.Value != null && profilePhoto.Value != null){
+			if(texturesDone == (hasCover ? 3 : 2)){
 				allTextureLoaded = true;
 				Debug.Log("Done initialized Textures");
 			}
