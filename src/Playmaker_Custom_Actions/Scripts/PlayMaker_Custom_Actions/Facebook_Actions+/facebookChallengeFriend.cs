@@ -163,8 +163,7 @@ namespace HutongGames.PlayMaker.Actions
 			}
 			else
 			{
-				object obj = Json.Deserialize(result.RawResult);
-				Dictionary<string, object> dict = obj as Dictionary<string, object>;
+				Dictionary<string, object> dict = Json.Deserialize(result.RawResult) as Dictionary<string, object>;
 				IEnumerable<object> resultList = dict["to"] as IEnumerable<object>;
 				invitationsHaveSent.Value = resultList.Count();
 				infoPreview.Value = invitationsHaveSent.Value + " challenges have been sent. Stay turned for their respone"; 

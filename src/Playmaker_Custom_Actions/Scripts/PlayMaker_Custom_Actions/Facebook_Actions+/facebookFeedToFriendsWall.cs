@@ -51,7 +51,7 @@ namespace HutongGames.PlayMaker.Actions
 		string feedTo;
 		GameObject taskMngGo;
 		private string defaultLink = "https://www.assetstore.unity3d.com/#!/content/20048";
-		private string dedaultImgUrl = "https://d2ujflorbtfzji.cloudfront.net/key-image/ddcf645c-c584-4d04-bcc6-dcb67a040421.jpg";
+		private string defaultImgUrl = "https://d2ujflorbtfzji.cloudfront.net/key-image/ddcf645c-c584-4d04-bcc6-dcb67a040421.jpg";
 		
 		public override void OnEnter()
 		{

@@ -174,12 +174,9 @@ namespace HutongGames.PlayMaker.Actions
 
 			Debug.Log(result.RawResult);
 			infoPreview.Value = result.RawResult;
-			object obj = Json.Deserialize (result.RawResult);
+			Dictionary<string, object> dict = Json.Deserialize (result.RawResult) as Dictionary<string, object>;
 
-			Dictionary<string, object> dict = obj as Dictionary<string, object>;
-
-			List<object> resultList = new List<object>();
-			resultList = (List<object>) dict["data"];
+			List<object> resultList = (List<object>) dict["data"];
 			int _friendCount = resultList.Count;
 			Debug.Log("Found friends on FB, _friendCount ... " + _friendCount);
 
