@@ -8,7 +8,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class Jobs
+public class FacebookActionsTests
 {
 	const string Account = """
 		{"me": {"id": "1", "name": "Ann Bell", "first_name": "Ann", "last_name": "Bell", "link": "https://fb.com/1", "gender": "female", "locale": "en_GB",
@@ -20,7 +20,7 @@ public class Jobs
 
 	readonly string root = Directory.CreateTempSubdirectory().FullName;
 
-	public Jobs()
+	public FacebookActionsTests()
 	{
 		Engine.Clear();
 		typeof(FB).GetProperty("IsInitialized").SetValue(null, false);
